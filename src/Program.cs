@@ -64,7 +64,7 @@ namespace QQGroup.AppStart
             string startupPath = Application.StartupPath.ToString();
             var osVersion = Environment.OSVersion.Version;
             var version = new Version("6.2");
-            if (systemDirectory.Substring(0, 3) == startupPath.Substring(0, 3) && osVersion.CompareTo(version) >= 0)
+            if (string.Compare(systemDirectory, 0, startupPath, 0, 3, StringComparison.Ordinal) == 0 && osVersion.CompareTo(version) >= 0)
             {
                 if (MessageBox.Show("检测到您的软件在系统盘下运行，可能会导致部分功能失效。若出现这种情况，请将软件文件夹移动到非系统盘下使用！是否继续运行", "检测到您的软件在系统盘下运行", MessageBoxButtons.YesNo) == DialogResult.No)
                 {
@@ -235,7 +235,7 @@ namespace QQGroup.AppStart
 
                 File.WriteAllText(Application.StartupPath + "\\ExecutablePath.txt", Application.ExecutablePath, Encoding.UTF8);
 
-                Process.Start(Application.StartupPath + "\\启动程序.exe", string.Join(" ", args));
+                Process.Start(Path.Combine(Application.StartupPath, "启动程序.exe"), string.Join(" ", args));
                 Environment.Exit(0);
             }
 
@@ -247,7 +247,7 @@ namespace QQGroup.AppStart
                 {
                     try
                     {
-                        File.Delete(executablePath.ToLower());
+                        File.Delete(executablePath);
                     }
                     catch (Exception ex)
                     {
