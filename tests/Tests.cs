@@ -33,19 +33,17 @@ public class ProgramTests
         return said;
     }
 
-    static void Call(string method) =>
-        typeof(TLogin).Assembly.GetType("QQGroup.AppStart.Program").GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+    static void Call(string method, params object[] args) =>
+        typeof(TLogin).Assembly.GetType("QQGroup.AppStart.Program").GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
 
     // A copy of the built program in a folder of its own, started as the README says, with the temp folder set apart.
-    static Process Start(string name, bool withOem, string tmp)
+    static Process Start(string name, string tmp)
     {
         string dir = Bin + name;
         if (Directory.Exists(dir)) Directory.Delete(dir, true);
         Directory.CreateDirectory(dir + "/Res");
         foreach (string file in new[] { "QQGroup.exe", "Stubs.dll", "libUpdateLab.so", "Res/Regsver32.bat", "Res/OEM" })
             File.Copy(Bin + file, Path.Combine(dir, file));
-        if (!withOem)
-            File.Delete(dir + "/Res/OEM");
         var info = new ProcessStartInfo("mono", "QQGroup.exe") { WorkingDirectory = dir, UseShellExecute = false };
         info.EnvironmentVariables["TMPDIR"] = Bin + tmp;
         info.EnvironmentVariables["MONO_IOMAP"] = "all";
@@ -58,7 +56,7 @@ public class ProgramTests
         string dir = Bin + "launch/";
         try
         {
-            using (Process first = Start("launch", true, "tmp/"))
+            using (Process first = Start("launch", "tmp/"))
                 Assert.True(first.WaitForExit(30000));
             Assert.Equal(File.ReadAllText(dir + "Res/OEM"), File.ReadAllText(dir + "Res/OEM2"));
             for (int i = 0; i < 300 && File.Exists(dir + "QQGroup.exe"); i++)
@@ -78,17 +76,22 @@ public class ProgramTests
         }
     }
 
-    [Theory]
-    [InlineData(false, "tmp/")] // no version file
-    [InlineData(true, "")]      // started from under the temp folder
-    public void StopsAtItsMessage(bool withOem, string tmp)
+    [Fact]
+    public void StopsWithoutAVersionFile()
     {
-        using (Process p = Start("stop", withOem, tmp))
+        // Without MONO_IOMAP the `\Res\OEM` paths name no file here.
+        Assert.Single(Closing(() => Call("Main", (object)new string[0])));
+    }
+
+    [Fact]
+    public void StopsUnderTheTempFolder()
+    {
+        using (Process p = Start("temp", ""))
         {
-            Assert.False(p.WaitForExit(8000));
+            Assert.False(p.WaitForExit(8000)); // held by the warning
             p.Kill();
         }
-        Assert.False(File.Exists(Bin + "stop/启动程序.exe"));
+        Assert.False(File.Exists(Bin + "temp/启动程序.exe"));
     }
 
     [Fact]
