@@ -221,7 +221,8 @@ namespace QQGroup.AppStart
                 }
                 catch (Exception ex)
                 {
-                    Console.WriteLine(ex.Message);
+                    quaravel.MsgBox.Show(quaravel.MsgBox.MsgBoxType.Warn, null, ex.Message);
+                    return;
                 }
 
                 try
