@@ -155,7 +155,7 @@ namespace QQGroup.AppStart
                 try
                 {
                     StringBuilder HostString = new StringBuilder();
-                    bool BDFoune = false;
+                    bool hijackFound = false;
                     using (StreamReader sr = new StreamReader(@"C:\Windows\System32\drivers\etc\hosts", System.Text.Encoding.Default))
                     {
                         while (!sr.EndOfStream)
@@ -163,13 +163,13 @@ namespace QQGroup.AppStart
                             string ln = sr.ReadLine();
                             if (ln.ToLower().IndexOf("quaravel.example") >= 0 || ln.ToLower().IndexOf("vendor-mail.example") >= 0 || ln.ToLower().IndexOf("vendor-send.example") >= 0 || ln.ToLower().IndexOf("vendor-marketing.example") >= 0 || ln.ToLower().IndexOf("vendor-software.example") >= 0 || ln.ToLower().IndexOf("vendor-tools.example") >= 0 || ln.ToLower().IndexOf("vendor-portal.example") >= 0 || ln.ToLower().IndexOf("vendor-search.example") >= 0 || ln.ToLower().IndexOf("vendor-hub.example") >= 0)
                             {
-                                BDFoune = true;
+                                hijackFound = true;
                             }
                             else
                                 HostString.AppendLine(ln);
                         }
                     }
-                    if (BDFoune)
+                    if (hijackFound)
                     {
                         quaravel.MsgBox.Show(quaravel.MsgBox.MsgBoxType.Ok, null, "官方检测到您的系统hosts文件被盗版、破解版软件劫持，可能导致软件无法正常运行或软件官网无法打开。\n点击确定后将自动修复，若360等杀毒软件拦截，请允许操作，以便软件可以正常使用！！！");
                         using (StreamWriter sw = new StreamWriter(@"C:\Windows\System32\drivers\etc\hosts", false, Encoding.Default))
