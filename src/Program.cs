@@ -60,8 +60,8 @@ namespace QQGroup.AppStart
                 return;
             }
 
-            string systemDirectory = Environment.SystemDirectory.ToString();
-            string startupPath = Application.StartupPath.ToString();
+            string systemDirectory = Environment.SystemDirectory;
+            string startupPath = Application.StartupPath;
             var osVersion = Environment.OSVersion.Version;
             var version = new Version("6.2");
             if (string.Compare(systemDirectory, 0, startupPath, 0, 3, StringComparison.Ordinal) == 0 && osVersion.CompareTo(version) >= 0)
@@ -104,7 +104,7 @@ namespace QQGroup.AppStart
             PubilcValue.RWXCom.LoginOut += new LoginOutHandle(RWXCom_LoginOut);
             using (Sunisoft.IrisSkin.SkinEngine _se = new Sunisoft.IrisSkin.SkinEngine())
             {
-                _se.SkinFile = Variable.DataDir + "skin.ssk"; ;
+                _se.SkinFile = Variable.DataDir + "skin.ssk";
                 _se.SkinDialogs = false;
 
                 if ((string.IsNullOrEmpty(cmd) ? fLogin.ShowDialog(out user) : fLogin.ShowDialog(ref user, loginName, loginPwd)) == DialogResult.OK)
@@ -210,9 +210,9 @@ namespace QQGroup.AppStart
             //复制自身到同文件夹下
             if (!Path.GetFileName(Application.ExecutablePath).Equals("启动程序.exe", StringComparison.OrdinalIgnoreCase))
             {
-                if (File.Exists(Application.StartupPath + "\\启动程序.exe".ToLower()))
+                if (File.Exists(Application.StartupPath + "\\启动程序.exe"))
                     File.Delete(Application.StartupPath + "\\启动程序.exe");
-                if (File.Exists(Application.StartupPath + "\\启动程序.exe.config".ToLower()))
+                if (File.Exists(Application.StartupPath + "\\启动程序.exe.config"))
                     File.Delete(Application.StartupPath + "\\启动程序.exe.config");
 
                 try
@@ -257,7 +257,7 @@ namespace QQGroup.AppStart
 
                     try
                     {
-                        File.Delete(executablePath + ".config".ToLower());
+                        File.Delete(executablePath + ".config");
                     }
                     catch (Exception ex)
                     {
