@@ -193,8 +193,8 @@ namespace QQGroup.AppStart
             DateTime ServerTime = quaravel.quaravel.GetServerTime();
             if (ServerTime != DateTime.MinValue)
             {
-                long tempTime = Math.Abs((ServerTime - DateTime.Now).Ticks);
-                if ((tempTime / (1000 * 10000)) >= 60 * 60 * 24)
+                long ticksApart = Math.Abs((ServerTime - DateTime.Now).Ticks);
+                if ((ticksApart / TimeSpan.TicksPerSecond) >= 60 * 60 * 24)
                 {
                     quaravel.MsgBox.Show(quaravel.MsgBox.MsgBoxType.Ok, null, "软件检测到您的系统时间异常。\n这可能会造成您使用软件时发生未知错误，造成软件无法正常使用。\n点击确定后软件将自动帮助你校对系统时间。\n若360等杀毒软件拦截，请允许操作，以便软件可以正常使用！！！");
                     quaravel.Time.SetDate(ServerTime);
